@@ -12,6 +12,7 @@ using System.Windows.Forms;
 using Agilent.SA.WindowsAPI;
 using Agilent.SA.SystemInternal;
 using Agilent.SA.Application.ResourceCatalog;
+using Agilent.SA.ConnectionManager.ApplicationCommunication;
 
 
 namespace Agilent.SA.Utility

@@ -3,7 +3,9 @@ using System.Text;
 using System.Timers;
 using System.Threading;
 using System.Windows.Forms;
+using System.Diagnostics;
 using Agilent.SA.ConnectionManager.ApplicationCommunication;
+using Agilent.SA.SystemInternal;
 
 
 namespace Agilent.SA.Utility
@@ -305,6 +307,7 @@ namespace Agilent.SA.Utility
                           "[{0}] TermXsa: in {1} for {2}, {3}: {4}.",
                           (DateTime.Now - _startTime).TotalSeconds.ToString("00.000"), context, process, ex.GetType().Name, ex.Message
                         );
+            MessageLogger.Instance.PublishData(txt, EventLogEntryType.Error);
         } // ReportException()
 
         private void ReportResult(string process, bool success)
@@ -313,6 +316,7 @@ namespace Agilent.SA.Utility
                         (DateTime.Now - _startTime).TotalSeconds.ToString("00.000"),
                         success ? "succeeded" : "FAILED (or is in the middle of shutting down)",
                         process);
+            MessageLogger.Instance.PublishData(txt, EventLogEntryType.Information);
         } // ReportResult()
 
         private void AppendSummaryText(StringBuilder summaryText, string process, bool success)
@@ -337,12 +341,13 @@ namespace Agilent.SA.Utility
         private void ReportSummary(string summaryText)
         {
             var res = "Termination Summary: " + Environment.NewLine + summaryText;
+            MessageLogger.Instance.PublishData(res, EventLogEntryType.Information);
         }
         [STAThread]
         static void Main(string[] args)
         {
-            Application.EnableVisualStyles();
-            Application.DoEvents();
+            System.Windows.Forms.Application.EnableVisualStyles();
+            System.Windows.Forms.Application.DoEvents();
 
             bool confirmKill = true;
             // /nc skips the forced kill, /debug waits 20 seconds before starting
