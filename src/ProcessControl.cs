@@ -397,13 +397,13 @@ namespace Agilent.SA.Utility
 
         /// <summary>
         /// procname must already be lower case. With partialName true, any executable whose name
-        /// contains it is matched, so "xsa" also hits "TermXSA.exe". It returns true only when
-        /// allInstances is false and one process was ended. Ending all instances always returns
-        /// false.
+        /// contains it is matched, so "xsa" also hits "TermXSA.exe". It returns true when it ended
+        /// at least one process.
         /// </summary>
         private static bool TerminateProc(string procname, bool partialName, bool allInstances)
         {
             IntPtr ptrHandle = IntPtr.Zero;
+            bool terminated = false;
             try
             {
                 // Every run takes a fresh snapshot of all processes. The finally closes it even on
@@ -454,6 +454,7 @@ namespace Agilent.SA.Utility
                             // 10 becomes the exit code of the ended process. The result is
                             // ignored, so access denied still counts as done.
                             TerminateProcess(pHandle, 10);
+                            terminated = true;
                             if (!allInstances)
                                 return true;
                         }
@@ -469,7 +470,7 @@ namespace Agilent.SA.Utility
                 CloseHandle(ptrHandle);
                 ptrHandle = IntPtr.Zero;
             }
-            return false;
+            return terminated;
         }
 
         public static bool NeedElevationToTerminateProcess(Process proc)

@@ -1,0 +1,82 @@
+using Xunit;
+
+namespace Agilent.SA.Utility.Tests
+{
+    public class ProcessControlTests
+    {
+        [Fact]
+        public void IsProcessRunningFindsARunningProgramByExactOrPartialName()
+        {
+            using (var standIns = new StandIns())
+            {
+                standIns.Start("LaunchXSA.exe");
+
+                Assert.True(ProcessControl.IsProcessRunning("launchxsa.EXE"));
+                Assert.True(ProcessControl.IsProcessByPartialNameRunning("XSA.e"));
+                Assert.False(ProcessControl.IsProcessRunning("LaunchNothing.exe"));
+                Assert.False(ProcessControl.IsProcessByPartialNameRunning("unnothing"));
+            }
+        }
+
+        [Fact]
+        public void TerminateProcessEndsOneInstanceOrAll()
+        {
+            using (var standIns = new StandIns())
+            {
+                standIns.Start("portmap.exe");
+                standIns.Start("portmap.exe");
+                Assert.Equal(2, ProcessControl.GetProcessByName("portmap.exe").Count);
+
+                Assert.True(ProcessControl.TerminateProcess("portmap.exe"));
+                Assert.Single(ProcessControl.GetProcessByName("portmap.exe"));
+
+                standIns.Start("portmap.exe");
+                Assert.True(ProcessControl.TerminateProcessAllInstances("portmap.exe"));
+                Assert.Empty(ProcessControl.GetProcessByName("portmap.exe"));
+
+                standIns.Start("vsavec32.exe");
+                Assert.True(ProcessControl.TerminateProcessByPartialName("VSAVEC"));
+                Assert.False(ProcessControl.IsProcessByPartialNameRunning("vsavec"));
+
+                Assert.False(ProcessControl.TerminateProcess("portmap.exe"));
+            }
+        }
+
+        [Fact]
+        public void WorkingSetSizeIsSetAndReadBack()
+        {
+            using (var standIns = new StandIns())
+            {
+                standIns.Start("Agilent.SA.VFP.exe");
+
+                Assert.True(ProcessControl.SetWorkingSetSize("Agilent.SA.VFP.exe", 204800, 409600));
+                Assert.True(ProcessControl.GetWorkingSetSize("Agilent.SA.VFP.exe", out int min, out int max));
+                Assert.Equal(204800, min);
+                Assert.Equal(409600, max);
+
+                Assert.False(ProcessControl.SetWorkingSetSize("Agilent.SA.Nothing.exe", 204800, 409600));
+                Assert.False(ProcessControl.GetWorkingSetSize("Agilent.SA.Nothing.exe", out min, out max));
+            }
+        }
+
+        [Fact]
+        public void ProcessPriorityIsSetByEnumOrIndexAndReadBack()
+        {
+            try
+            {
+                ProcessControl.SetProcessPriority(ProcessControl.ProcessPriority.AboveNormal);
+                Assert.Equal(ProcessControl.ProcessPriority.AboveNormal, ProcessControl.GetProcessPriority());
+
+                ProcessControl.SetProcessPriority(5);
+                Assert.Equal(ProcessControl.ProcessPriority.BelowNormal, ProcessControl.GetProcessPriority());
+
+                ProcessControl.SetProcessPriority(7);
+                Assert.Equal(ProcessControl.ProcessPriority.BelowNormal, ProcessControl.GetProcessPriority());
+            }
+            finally
+            {
+                ProcessControl.SetProcessPriority(ProcessControl.ProcessPriority.Normal);
+            }
+        }
+    }
+}

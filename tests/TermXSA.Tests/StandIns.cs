@@ -1,0 +1,55 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+
+namespace Agilent.SA.Utility.Tests
+{
+    /// <summary>
+    /// Copies of /bin/sleep under the names of TermXSA's targets, started from a temporary folder
+    /// and ended, with the folder, when disposed.
+    /// </summary>
+    internal sealed class StandIns : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        private readonly List<Process> _started = new List<Process>();
+
+        public StandIns()
+        {
+            Directory.CreateDirectory(_folder);
+        }
+
+        /// <summary>
+        /// Starts a copy named <paramref name="name"/> and returns once it runs under that name.
+        /// </summary>
+        public Process Start(string name)
+        {
+            string path = Path.Combine(_folder, name);
+            if (!File.Exists(path))
+            {
+                File.Copy("/bin/sleep", path);
+            }
+            Process process = Process.Start(new ProcessStartInfo(path, "60") { UseShellExecute = false });
+            _started.Add(process);
+            while (!File.ReadAllText("/proc/" + process.Id + "/cmdline").StartsWith(path))
+            {
+                Thread.Sleep(10);
+            }
+            return process;
+        }
+
+        public void Dispose()
+        {
+            foreach (Process process in _started)
+            {
+                if (!process.HasExited)
+                {
+                    process.Kill();
+                }
+                process.WaitForExit();
+            }
+            Directory.Delete(_folder, true);
+        }
+    }
+}
