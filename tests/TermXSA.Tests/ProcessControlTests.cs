@@ -1,3 +1,5 @@
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 namespace Agilent.SA.Utility.Tests
@@ -39,6 +41,39 @@ namespace Agilent.SA.Utility.Tests
                 Assert.False(ProcessControl.IsProcessByPartialNameRunning("vsavec"));
 
                 Assert.False(ProcessControl.TerminateProcess("portmap.exe"));
+            }
+        }
+
+        [Fact]
+        public void SilentlyCloseXsaClosesTheNamedProgram()
+        {
+            using (var standIns = new StandIns())
+            {
+                standIns.Start("Agilent.SA.xSA.exe");
+
+                ProcessControl.SilentlyCloseXSA("Agilent.SA.xSA .exe ");
+                Assert.False(ProcessControl.IsProcessRunning("Agilent.SA.xSA.exe"));
+
+                Assert.False(ProcessControl.SilentlyCloseXSA("Agilent.SA.xSA.exe"));
+            }
+        }
+
+        [Fact]
+        public void PolitelyCloseSysTrayAppAsksTheTrayServiceToQuit()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            using (var standIns = new StandIns())
+            {
+                var trayService = standIns.StartTrayService(port);
+
+                Assert.True(ProcessControl.PolitelyCloseSysTrayApp(port));
+                Assert.True(trayService.WaitForExit(5000));
+
+                Assert.False(ProcessControl.PolitelyCloseSysTrayApp(port));
             }
         }
 

@@ -39,6 +39,22 @@ namespace Agilent.SA.Utility.Tests
             return process;
         }
 
+        /// <summary>
+        /// Starts the tray service stand-in under Mono and returns once it listens on the port.
+        /// </summary>
+        public Process StartTrayService(int port)
+        {
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Agilent.SA.InstCommonServices.exe");
+            Process process = Process.Start(new ProcessStartInfo("mono", "\"" + path + "\" " + port)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            _started.Add(process);
+            process.StandardOutput.ReadLine();
+            return process;
+        }
+
         public void Dispose()
         {
             foreach (Process process in _started)

@@ -1,5 +1,6 @@
+using System;
 using System.Diagnostics;
-using Agilent.SA.Utility;
+using System.IO;
 using Xunit;
 
 // The tests start and end processes by name, so they run one at a time.
@@ -15,7 +16,7 @@ namespace Agilent.SA.Utility.Tests
         /// </summary>
         internal static string RunTermXsa(params string[] args)
         {
-            var startInfo = new ProcessStartInfo("mono", "\"" + typeof(ProcessControl).Assembly.Location + "\" " + string.Join(" ", args))
+            var startInfo = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TermXSA.exe") + "\" " + string.Join(" ", args))
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
@@ -29,16 +30,41 @@ namespace Agilent.SA.Utility.Tests
             }
         }
 
+        private static readonly string[] Targets = { "LaunchXSA.exe", "LaunchModularSA.exe", "ConfigureApplications.exe", "ErrorReporter.exe",
+            "Agilent.SA.xSA.exe", "Agilent.SA.InstCommonServices.exe", "portmap.exe", "Agilent.SA.VFP.exe", "vsavec", "siclland.exe" };
+
         [Fact]
         public void WithNoTargetRunningEachIsReportedNotRunning()
         {
             string output = RunTermXsa();
 
             Assert.Contains("Termination Summary", output);
-            foreach (string target in new[] { "LaunchXSA.exe", "LaunchModularSA.exe", "ConfigureApplications.exe", "ErrorReporter.exe",
-                "Agilent.SA.xSA.exe", "Agilent.SA.InstCommonServices.exe", "portmap.exe", "Agilent.SA.VFP.exe", "vsavec", "siclland.exe" })
+            foreach (string target in Targets)
             {
                 Assert.Contains("    " + target + " not running, no termination needed", output);
+            }
+        }
+
+        [Fact]
+        public void WithEveryTargetRunningEachIsEndedButOnePortmap()
+        {
+            using (var standIns = new StandIns())
+            {
+                foreach (string name in new[] { "LaunchXSA.exe", "LaunchModularSA.exe", "ConfigureApplications.exe", "ErrorReporter.exe",
+                    "Agilent.SA.xSA.exe", "portmap.exe", "portmap.exe", "Agilent.SA.VFP.exe", "Agilent.SA.VFP.exe", "vsavec32.exe", "siclland.exe" })
+                {
+                    standIns.Start(name);
+                }
+                standIns.StartTrayService(3573);
+
+                string output = RunTermXsa();
+
+                Assert.Single(ProcessControl.GetProcessByName("portmap.exe"));
+                foreach (string target in Targets)
+                {
+                    Assert.Contains("    " + target + ": termination succeeded", output);
+                    Assert.True(target == "portmap.exe" || !ProcessControl.IsProcessByPartialNameRunning(target.ToLower()), target + " still runs");
+                }
             }
         }
     }
