@@ -44,15 +44,24 @@ namespace Agilent.SA.Utility.Tests
         /// </summary>
         public Process StartTrayService(int port)
         {
-            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Agilent.SA.InstCommonServices.exe");
-            Process process = Process.Start(new ProcessStartInfo("mono", "\"" + path + "\" " + port)
+            Process process = StartUnderMono("Agilent.SA.InstCommonServices.exe", port.ToString());
+            _started.Add(process);
+            process.StandardOutput.ReadLine();
+            return process;
+        }
+
+        /// <summary>
+        /// Starts an assembly of the test folder under Mono, as the README does, with its output
+        /// redirected.
+        /// </summary>
+        public static Process StartUnderMono(string assembly, string arguments)
+        {
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, assembly);
+            return Process.Start(new ProcessStartInfo("mono", "\"" + path + "\" " + arguments)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             });
-            _started.Add(process);
-            process.StandardOutput.ReadLine();
-            return process;
         }
 
         public void Dispose()

@@ -1,6 +1,3 @@
-using System;
-using System.Diagnostics;
-using System.IO;
 using Xunit;
 
 // The tests start and end processes by name, so they run one at a time.
@@ -14,14 +11,9 @@ namespace Agilent.SA.Utility.Tests
         /// Starts TermXSA.exe under Mono, as the README does, and returns what it printed once it
         /// has ended by itself.
         /// </summary>
-        internal static string RunTermXsa(params string[] args)
+        private static string RunTermXsa()
         {
-            var startInfo = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TermXSA.exe") + "\" " + string.Join(" ", args))
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            };
-            using (var termXsa = Process.Start(startInfo))
+            using (var termXsa = StandIns.StartUnderMono("TermXSA.exe", ""))
             {
                 string output = termXsa.StandardOutput.ReadToEnd();
                 Assert.True(termXsa.WaitForExit(60000), "TermXSA did not end");
