@@ -8,6 +8,7 @@ using System.Linq;
 using System.Reflection;
 using System.IO;
 using System.Security.Principal;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using Agilent.SA.WindowsAPI;
 using Agilent.SA.SystemInternal;
@@ -92,12 +93,12 @@ namespace Agilent.SA.Utility
         //get dll GetProcessWorkingSetSize
         [DllImport("kernel32.dll", EntryPoint = "GetProcessWorkingSetSize", SetLastError = true)]
         private static extern Int32 GetProcessWorkingSetSize(IntPtr hProcess,
-                                        ref Int32 lpMinimumWorkingSetSize,
-                                        ref Int32 lpMaximumWorkingSetSize);
+                                        ref IntPtr lpMinimumWorkingSetSize,
+                                        ref IntPtr lpMaximumWorkingSetSize);
 
         //get dll SetProcessWorkingSetSize
         [DllImport("kernel32.dll", EntryPoint = "SetProcessWorkingSetSize")]
-        private static extern Int32 SetProcessWorkingSetSize(IntPtr proc, Int32 min, Int32 max);
+        private static extern Int32 SetProcessWorkingSetSize(IntPtr proc, IntPtr min, IntPtr max);
 
         //get dll GetLastError
         [DllImport("kernel32.dll", EntryPoint = "GetLastError", SetLastError = true)]
@@ -454,6 +455,7 @@ namespace Agilent.SA.Utility
                             // 10 becomes the exit code of the ended process. The result is
                             // ignored, so access denied still counts as done.
                             TerminateProcess(pHandle, 10);
+                            CloseHandle(pHandle);
                             terminated = true;
                             if (!allInstances)
                                 return true;
@@ -541,8 +543,9 @@ namespace Agilent.SA.Utility
             startInfo.WorkingDirectory = exeDir;
             startInfo.UseShellExecute = true; // must be true for "runas"
             var args = Environment.GetCommandLineArgs();
-            // Exclude args[0] which is fullname of executable.
-            var argsToPass = string.Join(" ", args.Where((element, index) => index >= 1).Select(element => element));
+            // Exclude args[0] which is fullname of executable. Each argument is quoted, with its
+            // quotes and the backslashes before them escaped, so the new instance gets it whole.
+            var argsToPass = string.Join(" ", args.Where((element, index) => index >= 1).Select(element => "\"" + Regex.Replace(element, @"(\\*)(?=""|$)", "$1$1").Replace("\"", "\\\"") + "\""));
             startInfo.Arguments = argsToPass;
             startInfo.Verb = "runas"; // Indicating that the process should be started with administrative privileges.
 
@@ -627,6 +630,7 @@ namespace Agilent.SA.Utility
                     // GetOwner fills the array in place: index 0 is the user and index 1 the
                     // domain. A return value of 0 means success.
                     int ret = Convert.ToInt32(obj.InvokeMethod("GetOwner", argList));
+                    obj.Dispose();
                     if (ret == 0)    //Successful
                     {
                         string user = argList[0];
@@ -648,6 +652,7 @@ namespace Agilent.SA.Utility
             {
                 result = false;
             }
+            processList.Dispose();
 
             return result;
         }
@@ -678,19 +683,20 @@ namespace Agilent.SA.Utility
                 {
                     if (procEntry.szExeFile.ToLower() == applicationName.ToLower())
                     {
-                        // Only the first process with a matching name is changed. The method
-                        // returns true even when SetProcessWorkingSetSize fails, and the error is
-                        // only written to the console.
+                        // Only the first process with a matching name is changed. When
+                        // SetProcessWorkingSetSize fails, the error is written to the console and
+                        // the method returns false.
                         IntPtr pHandle = OpenProcess(PROCESS_QUERY_INFORMATION | PROCESS_SET_QUOTA, 0, (int)procEntry.th32ProcessID);
-                        // min and max are passed in bytes as the native call expects. Int32 limits
-                        // each to about 2 GB.
-                        retval = SetProcessWorkingSetSize(pHandle, min, max);
+                        // min and max are passed in bytes as the native call expects, widened to
+                        // SIZE_T, so -1 stays (SIZE_T)-1. Int32 limits each to about 2 GB.
+                        retval = SetProcessWorkingSetSize(pHandle, (IntPtr)min, (IntPtr)max);
                         if (0 == retval)
                         {
                             int lastError = GetLastError();
                             Console.WriteLine("Error: " + lastError.ToString());
                         }
-                        return true;
+                        CloseHandle(pHandle);
+                        return retval != 0;
                     }
                 } while (Process32Next(ptrHandle, ref procEntry) != 0);
             }
@@ -731,15 +737,19 @@ namespace Agilent.SA.Utility
                     if (procEntry.szExeFile.ToLower() == applicationName.ToLower())
                     {
                         // Reads the first matching process only. The out values come back in bytes
-                        // and stay 0 if the call fails, yet the method still returns true.
+                        // and stay 0 if the call fails, and the method then returns false.
                         IntPtr pHandle = OpenProcess(PROCESS_QUERY_INFORMATION, 0, (int)procEntry.th32ProcessID);
-                        retval = GetProcessWorkingSetSize(pHandle, ref min, ref max);
+                        IntPtr minSize = IntPtr.Zero, maxSize = IntPtr.Zero;
+                        retval = GetProcessWorkingSetSize(pHandle, ref minSize, ref maxSize);
+                        min = (int)minSize;
+                        max = (int)maxSize;
                         if (0 == retval)
                         {
                             int lastError = GetLastError();
                             Console.WriteLine("Error: " + lastError.ToString());
                         }
-                        return true;
+                        CloseHandle(pHandle);
+                        return retval != 0;
                     }
                 } while (Process32Next(ptrHandle, ref procEntry) != 0);
             }
@@ -756,7 +766,8 @@ namespace Agilent.SA.Utility
         }
 
         /// <summary>
-        /// Gets all the process handles for the given process
+        /// Gets all the process handles for the given process, opened for query and terminate;
+        /// the caller closes them
         /// </summary>
         /// <param name="applicationName">Name of the application</param>
         /// <returns>ArrayList</returns>
@@ -778,9 +789,8 @@ namespace Agilent.SA.Utility
                 {
                     if (procEntry.szExeFile.ToLower() == applicationName.ToLower())
                     {
-                        // Adds the snapshot handle once per match, not a per-process handle, and
-                        // that handle is closed in the finally before the list is returned.
-                        procList.Add(ptrHandle);
+                        // One handle per match, IntPtr.Zero when the process can no longer be opened.
+                        procList.Add(OpenProcess(PROCESS_QUERY_INFORMATION | PROCESS_TERMINATE, 0, (int)procEntry.th32ProcessID));
                     }
                 } while (Process32Next(ptrHandle, ref procEntry) != 0);
             }

@@ -256,7 +256,7 @@ int32_t GetPriorityClass(void *h)
     return classes[best].cls;
 }
 
-int32_t GetProcessWorkingSetSize(void *h, int32_t *min, int32_t *max)
+int32_t GetProcessWorkingSetSize(void *h, size_t *min, size_t *max)
 {
     handle *process = valid(h);
     struct rlimit limit;
@@ -264,12 +264,12 @@ int32_t GetProcessWorkingSetSize(void *h, int32_t *min, int32_t *max)
         return 0;
     if (prlimit(process->pid, RLIMIT_RSS, NULL, &limit) != 0)
         return errno_error();
-    *min = (int32_t)limit.rlim_cur;
-    *max = (int32_t)limit.rlim_max;
+    *min = (size_t)limit.rlim_cur;
+    *max = (size_t)limit.rlim_max;
     return 1;
 }
 
-int32_t SetProcessWorkingSetSize(void *h, int32_t min, int32_t max)
+int32_t SetProcessWorkingSetSize(void *h, size_t min, size_t max)
 {
     handle *process = valid(h);
     struct rlimit limit = { (rlim_t)min, (rlim_t)max };

@@ -27,7 +27,9 @@ namespace Agilent.SA.Utility.Tests
             {
                 standIns.Start("portmap.exe");
                 standIns.Start("portmap.exe");
-                Assert.Equal(2, ProcessControl.GetProcessByName("portmap.exe").Count);
+                var handles = ProcessControl.GetProcessByName("portmap.exe");
+                Assert.Equal(2, handles.Count);
+                Assert.NotEqual(handles[0], handles[1]);
 
                 Assert.True(ProcessControl.TerminateProcess("portmap.exe"));
                 Assert.Single(ProcessControl.GetProcessByName("portmap.exe"));
@@ -85,12 +87,13 @@ namespace Agilent.SA.Utility.Tests
                 standIns.Start("Agilent.SA.VFP.exe");
 
                 Assert.True(ProcessControl.SetWorkingSetSize("Agilent.SA.VFP.exe", 204800, 409600));
-                Assert.True(ProcessControl.GetWorkingSetSize("Agilent.SA.VFP.exe", out int min, out int max));
-                Assert.Equal(204800, min);
-                Assert.Equal(409600, max);
+                // The int after the two read back must stay as it was.
+                int[] sizes = { 0, 0, 7 };
+                Assert.True(ProcessControl.GetWorkingSetSize("Agilent.SA.VFP.exe", out sizes[0], out sizes[1]));
+                Assert.Equal(new[] { 204800, 409600, 7 }, sizes);
 
                 Assert.False(ProcessControl.SetWorkingSetSize("Agilent.SA.Nothing.exe", 204800, 409600));
-                Assert.False(ProcessControl.GetWorkingSetSize("Agilent.SA.Nothing.exe", out min, out max));
+                Assert.False(ProcessControl.GetWorkingSetSize("Agilent.SA.Nothing.exe", out sizes[0], out sizes[1]));
             }
         }
 
