@@ -171,10 +171,10 @@ namespace Agilent.SA.Utility
 
 
         /// <summary>
-        /// TListerminating using the partial name of process
+        /// Terminating using the partial name of process
         /// such that even if process says PNASA.exe wont be terminated
         /// </summary>
-        /// <param name="applicationName">Process Name to be terminated</param>
+        /// <param name="partialProcName">Process Name to be terminated</param>
         /// <returns>true if successful else false</returns>
         public static bool TerminateProcessByPartialName(string partialProcName)
         {
@@ -184,7 +184,7 @@ namespace Agilent.SA.Utility
         }
 
         /// <summary>
-        /// TListerminating using the exact name of process
+        /// Terminating using the exact name of process
         /// such that even if process says PNASA.exe wont be terminated
         /// </summary>
         /// <param name="applicationName">Process Name to be terminated</param>
@@ -373,11 +373,11 @@ namespace Agilent.SA.Utility
         }
 
         /// <summary>
-        /// TListerminating using the partial name of process
+        /// Terminating using the partial name of process
         /// such that even if process says PNASA.exe wont be terminated
         /// Terminate all process with this name.
         /// </summary>
-        /// <param name="applicationName">Process Name to be terminated</param>
+        /// <param name="partialProcName">Process Name to be terminated</param>
         /// <returns>true if successful else false</returns>
         public static bool TerminateProcessByPartialNameAllInstances(string partialProcName)
         {
@@ -385,7 +385,7 @@ namespace Agilent.SA.Utility
         }
 
         /// <summary>
-        /// TListerminating using the exact name of process
+        /// Terminating using the exact name of process
         /// such that even if process says PNASA.exe wont be terminated.
         /// Terminate all process with this name.
         /// </summary>
@@ -880,7 +880,7 @@ namespace Agilent.SA.Utility
         #endregion
 
         /// <summary>
-        /// TListerting process priority - services can call this to remember what 
+        /// Setting process priority - services can call this to remember what 
         /// the base process priority is (controlled by same ini entry that
         /// controls the process priority)
         /// </summary>
@@ -902,7 +902,7 @@ namespace Agilent.SA.Utility
         }
 
         /// <summary>
-        /// TListerting process priority
+        /// Setting process priority
         /// </summary>
         /// <param name="pp">Process Priority to set</param>
         /// <returns>void</returns>
