@@ -157,7 +157,7 @@ namespace Agilent.SA.Utility
         /// Base priority kept for callers that want to restore it later. It starts at Normal and is
         /// never applied to the process by this class.
         /// </summary>
-        private static ProcessPriority m_pc = ProcessPriority.Normal;
+        private static ProcessPriority _processPriorityBase = ProcessPriority.Normal;
 
         /// <summary>
         /// Once set, ElevateToAdmin returns early for the rest of this process's life, so the user
@@ -888,7 +888,7 @@ namespace Agilent.SA.Utility
         /// <returns>void</returns>
         public static void SetProcessPriorityBase(ProcessPriority pp)
         {
-            m_pc = pp;
+            _processPriorityBase = pp;
         }
 
         /// <summary>
@@ -898,7 +898,7 @@ namespace Agilent.SA.Utility
         /// <returns></returns>
         public static ProcessPriority GetProcessPriorityBase()
         {
-            return m_pc;
+            return _processPriorityBase;
         }
 
         /// <summary>
@@ -964,27 +964,27 @@ namespace Agilent.SA.Utility
         /// </summary>
         public static bool PolitelyCloseSysTrayApp(int port)
         {
-            IxSystemTrayExit exitx = Connect(port);
-            if(exitx == null)
+            IxSystemTrayExit trayExit = Connect(port);
+            if(trayExit == null)
             {
                 return false;
             }
 
             // This is a remote call. If the proxy connected but the tray app has gone, the
             // remoting exception reaches the caller.
-            exitx.ExitRequested();
+            trayExit.ExitRequested();
             return true;
         }
 
         protected static IxSystemTrayExit Connect(int port)
         {
-            IxSystemTrayExit hex = null;
+            IxSystemTrayExit trayExit = null;
 
             // Connect to localhost
-            hex = ConnectToRemoteService("localhost", port);
+            trayExit = ConnectToRemoteService("localhost", port);
             // Tries "localhost" first and falls back to the DNS host name when the proxy cannot be
             // built or used.
-            if (hex == null)
+            if (trayExit == null)
             {
                 // Connect using machine name
                 String hostName = null;
@@ -999,11 +999,11 @@ namespace Agilent.SA.Utility
 
                 if (!String.IsNullOrEmpty(hostName))
                 {
-                    hex = ConnectToRemoteService(hostName, port);
+                    trayExit = ConnectToRemoteService(hostName, port);
                 }
             }
 
-            return hex;
+            return trayExit;
         }
 
         /// <summary>
@@ -1013,7 +1013,7 @@ namespace Agilent.SA.Utility
         /// <returns></returns>
         private static IxSystemTrayExit ConnectToRemoteService(String machineName, int port)
         {
-            IxSystemTrayExit hex = null;
+            IxSystemTrayExit trayExit = null;
 
             // The URI is the port plus the interface's full type name, so the server must register
             // the object under that exact name.
@@ -1024,17 +1024,17 @@ namespace Agilent.SA.Utility
             {
                 // Connect only builds a proxy. The ToString call below is what reaches the server,
                 // so an unreachable server fails here and yields null.
-                hex = (IxSystemTrayExit)RemotingServices.Connect(typeof(IxSystemTrayExit), sURL);
+                trayExit = (IxSystemTrayExit)RemotingServices.Connect(typeof(IxSystemTrayExit), sURL);
 
-                // Reference hex so compiler won't complain (assigned but value never used)
-                String sURI = hex.ToString();
+                // Reference trayExit so compiler won't complain (assigned but value never used)
+                String sURI = trayExit.ToString();
             }
             catch (Exception)
             {
-                hex = null;
+                trayExit = null;
             }
 
-            return hex;
+            return trayExit;
         }
         #endregion public method
 

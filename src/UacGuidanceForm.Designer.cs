@@ -90,7 +90,7 @@ namespace Agilent.SA.Utility
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "TermXSA";
             this.TopMost = true;
-            this.Load += new System.EventHandler(this.UacConfirmationForm_Load);
+            this.Load += new System.EventHandler(this.UacGuidanceForm_Load);
             ((System.ComponentModel.ISupportInitialize)(this._warningPicBox)).EndInit();
             this.ResumeLayout(false);
 

@@ -16,7 +16,7 @@ namespace Agilent.SA.Utility
         /// Fills the texts from resources at load time, since the designer leaves placeholder text
         /// in both labels.
         /// </summary>
-        private void UacConfirmationForm_Load(object sender, EventArgs e)
+        private void UacGuidanceForm_Load(object sender, EventArgs e)
         {
             _mainMsg.Text = SystemAppResources.ProcCtrl_UacGuideMainMsg;
             _supplementalMsg.Text = SystemAppResources.ProcCtrl_UacGuideSupplementalMsg;
