@@ -463,10 +463,6 @@ namespace Agilent.SA.Utility
                     }
                 } while (Process32Next(ptrHandle, ref procEntry) != 0);
             }
-            catch
-            {
-                throw;
-            }
             finally
             {
                 CloseHandle(ptrHandle);
@@ -700,10 +696,6 @@ namespace Agilent.SA.Utility
                     }
                 } while (Process32Next(ptrHandle, ref procEntry) != 0);
             }
-            catch
-            {
-                throw;
-            }
             finally
             {
                 CloseHandle(ptrHandle);
@@ -753,10 +745,6 @@ namespace Agilent.SA.Utility
                     }
                 } while (Process32Next(ptrHandle, ref procEntry) != 0);
             }
-            catch
-            {
-                throw;
-            }
             finally
             {
                 CloseHandle(ptrHandle);
@@ -793,10 +781,6 @@ namespace Agilent.SA.Utility
                         procList.Add(OpenProcess(PROCESS_QUERY_INFORMATION | PROCESS_TERMINATE, 0, (int)procEntry.th32ProcessID));
                     }
                 } while (Process32Next(ptrHandle, ref procEntry) != 0);
-            }
-            catch
-            {
-                throw;
             }
             finally
             {
@@ -865,10 +849,6 @@ namespace Agilent.SA.Utility
                         return true;
                     }
                 } while (Process32Next(ptrHandle, ref procEntry) != 0);
-            }
-            catch
-            {
-                throw;
             }
             finally
             {
@@ -1026,8 +1006,7 @@ namespace Agilent.SA.Utility
                 // so an unreachable server fails here and yields null.
                 trayExit = (IxSystemTrayExit)RemotingServices.Connect(typeof(IxSystemTrayExit), sURL);
 
-                // Reference trayExit so compiler won't complain (assigned but value never used)
-                String sURI = trayExit.ToString();
+                trayExit.ToString();
             }
             catch (Exception)
             {

@@ -50,7 +50,7 @@ namespace Agilent.SA.Utility
 
                 if (confirmXsaKill)
                 {
-                    success = ConfirmTermination("Agilent.SA.xSA.exe", success, 60);
+                    success = ConfirmTermination(proc, success, 60);
                 }
 
                 AppendSummaryText(summary, proc, success, DateTime.Now - startTime);
@@ -74,7 +74,7 @@ namespace Agilent.SA.Utility
 
                 if (confirmXsaKill)
                 {
-                    success = ConfirmTermination("Agilent.SA.InstCommonServices.exe", success, 60);
+                    success = ConfirmTermination(proc, success, 60);
                 }
 
                 AppendSummaryText(summary, proc, success, DateTime.Now - startTime);
@@ -169,7 +169,7 @@ namespace Agilent.SA.Utility
             }
 
             // if still running after waiting for normal exit, then force kill it
-            if (IsProcessRunning(process) && IsProcessRunning(process))
+            if (IsProcessRunning(process))
             {
                 success = TerminateProcessAllInstances(process);
                 ReportResult(process, success);
@@ -369,7 +369,7 @@ namespace Agilent.SA.Utility
             }
 
             // All the work runs in the constructor, so the program ends when it returns.
-            TermXsa termXsa = new TermXsa(confirmXsaKill: confirmKill);
+            new TermXsa(confirmXsaKill: confirmKill);
         } // Main()
 
     } // end public class TermXsa
